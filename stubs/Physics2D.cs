@@ -100,17 +100,17 @@ namespace UnityEngine
                 if (rb.bodyType != RigidbodyType2D.Static) rb.position += rb.linearVelocity * Time.deltaTime;
             }
 
-            List<Collider2D> all = Live(~0).ToList();
+            // Each collider's body and box, worked out once for the step.
+            var all = Live(~0).Select(c => (collider: c, body: c.GetComponentInParent<Rigidbody2D>(), box: c.bounds)).ToList();
             var now = new HashSet<(Collider2D, Collider2D)>();
             for (int i = 0; i < all.Count; i++)
             {
                 for (int j = i + 1; j < all.Count; j++)
                 {
-                    Collider2D a = all[i], b = all[j];
-                    Rigidbody2D body = a.GetComponentInParent<Rigidbody2D>();
-                    if (!(body is null) && ReferenceEquals(body, b.GetComponentInParent<Rigidbody2D>())) continue;
-                    if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || !a.bounds.Overlaps(b.bounds)) continue;
-                    now.Add((a, b));
+                    var (a, b) = (all[i], all[j]);
+                    if (!(a.body is null) && ReferenceEquals(a.body, b.body)) continue;
+                    if (GetIgnoreLayerCollision(a.collider.gameObject.layer, b.collider.gameObject.layer) || !a.box.Overlaps(b.box)) continue;
+                    now.Add((a.collider, b.collider));
                 }
             }
 
