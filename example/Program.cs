@@ -37,7 +37,8 @@ player.AddComponent<DashKillOnTouch>();
 player.AddComponent<MaskSkillController>().Set("phaseMask", masks["phase"]);
 
 var visual = Make("Visual", player.transform);
-visual.AddComponent<SpriteRenderer>().size = new Vector2(0.8f, 1.6f);
+var sprite = visual.AddComponent<SpriteRenderer>();
+sprite.size = new Vector2(0.8f, 1.6f);
 var animator = visual.AddComponent<Animator>();
 animator.runtimeAnimatorController = new RuntimeAnimatorController { name = "player base" };
 visual.AddComponent<MaskAnimatorOverrideApplier>();
@@ -115,7 +116,15 @@ Box(breakable, 0.5f, 3f);
 var wall = Make("Wall", x: 20f, y: 4.5f, layer: 7);
 Box(wall, 0.5f, 3f);
 
-foreach (var go in new[] { inventoryGo, cameraGo, player, managers, backgrounds, breakable, wall, standing })
+// The dropdown sample's UI; a line's `dropdown A B` stands in for picking and clicking its button.
+var ui = Make("DropdownSample");
+var uiText = ui.AddComponent<TMPro.TextMeshProUGUI>();
+var dropdownWithoutPlaceholder = ui.AddComponent<TMPro.TMP_Dropdown>();
+var dropdownWithPlaceholder = ui.AddComponent<TMPro.TMP_Dropdown>();
+var dropdownSample = ui.AddComponent<DropdownSample>().Set("text", uiText)
+    .Set("dropdownWithoutPlaceholder", dropdownWithoutPlaceholder).Set("dropdownWithPlaceholder", dropdownWithPlaceholder);
+
+foreach (var go in new[] { inventoryGo, cameraGo, player, managers, backgrounds, breakable, wall, standing, ui })
 {
     go.SetActive(true);
 }
@@ -137,9 +146,19 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
     var held = new List<KeyCode>();
-    foreach (string word in line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+    var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    for (int i = 0; i < words.Length; i++)
     {
-        if (masks.TryGetValue(word, out var mask))
+        string word = words[i];
+        if (word == "dropdown" && i + 2 < words.Length && int.TryParse(words[i + 1], out int a) && int.TryParse(words[i + 2], out int b))
+        {
+            dropdownWithoutPlaceholder.value = a;
+            dropdownWithPlaceholder.value = b;
+            dropdownSample.OnButtonClick();
+            Console.WriteLine($"dropdown {a} {b}: {uiText.text}");
+            i += 2;
+        }
+        else if (masks.TryGetValue(word, out var mask))
         {
             Console.WriteLine($"equip {word}: {(MaskInventory.Instance.TryEquip(mask) ? "taken" : "refused")}");
         }
@@ -174,10 +193,11 @@ while ((line = Console.ReadLine()) != null)
     var worn = MaskInventory.Instance.EquippedMask;
     Console.WriteLine(
         $"t={Time.time:0.00} player=({p.x:0.00},{p.y:0.00}) vel=({body.linearVelocity.x:0.00},{body.linearVelocity.y:0.00}) " +
-        $"facing={controller.DesiredScreenFacing} mask={(worn ? worn.maskId : "none")} dashing={(dash.IsDashing ? "yes" : "no")} " +
+        $"facing={controller.DesiredScreenFacing} mask={(worn ? worn.maskId : "none")} anim={animator.runtimeAnimatorController.name} " +
+        $"alpha={sprite.color.a:0.00} phasing={(Physics2D.GetIgnoreLayerCollision(6, 7) ? "yes" : "no")} dashing={(dash.IsDashing ? "yes" : "no")} " +
         $"cam=({cameraGo.transform.position.x:0.00},z={cameraGo.transform.eulerAngles.z:0}) drift={gravity.DriftSpeed:0.000} " +
         $"palette={parallax.CurrentPalette} biome={parallax.GetBiomeForX(p.x)} enemies={enemies.Count(e => e)} " +
-        $"mob states={string.Join(",", mobs.Where(m => m).Select(m => m.GetComponentInChildren<Animator>().GetInteger("State")))} " +
+        $"mob states={string.Join(",", mobs.Where(m => m).Select(m => m.GetComponentInChildren<Animator>()).Select(a => $"{a.GetInteger("State")} {a.runtimeAnimatorController.name}"))} " +
         $"walls={(breakable ? 1 : 0)} dead={(player.activeSelf ? "no" : "yes")}");
 }
 
