@@ -40,6 +40,16 @@ public class Mask2MeleeSkill : MonoBehaviour
         }
     }
 
+    private void OnDisable()
+    {
+        // Deactivation ends the swing's coroutine, so the hitbox is closed and the lock released here.
+        busy = false;
+        if (hitbox != null)
+        {
+            hitbox.EndSwing();
+        }
+    }
+
     private void Update()
     {
         if (Input.GetKeyDown(skillKey))

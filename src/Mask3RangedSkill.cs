@@ -20,6 +20,7 @@ public class Mask3RangedSkill : MonoBehaviour
 
     private bool locked;
     private float unlockAt = -1f;
+    private bool subscribed;
 
     [SerializeField] private RangedHitboxKillOnTouch2D rangedHitbox;
 
@@ -38,7 +39,9 @@ public class Mask3RangedSkill : MonoBehaviour
 
     private void OnEnable()
     {
-        if (MaskInventory.Instance != null)
+        // The inventory may not exist yet, so Update retries this until it does.
+        subscribed = MaskInventory.Instance != null;
+        if (subscribed)
         {
             MaskInventory.Instance.OnMaskChanged += OnMaskChanged;
         }
@@ -56,6 +59,11 @@ public class Mask3RangedSkill : MonoBehaviour
 
     private void Update()
     {
+        if (!subscribed)
+        {
+            OnEnable();
+        }
+
         // Fallback release in case the unlock event never arrives, such as when the clip is
         // interrupted.
         if (locked && unlockAt > 0f && Time.time >= unlockAt)

@@ -68,13 +68,6 @@ public class Mask4SnowflakeController : MonoBehaviour
             killer = GetComponent<SnowflakeKillEnemiesOnTouch2D>();
         }
 
-        if (killer)
-        {
-            // Subscribed once in Awake but removed in OnDisable, so after the component is
-            // disabled and enabled again kill notifications no longer arrive.
-            killer.OnEnemyKilled += HandleEnemyKilled;
-        }
-
         orbitAngle = orbitStartAngleDeg;
 
         SetActive(false);
@@ -82,6 +75,12 @@ public class Mask4SnowflakeController : MonoBehaviour
 
     private void OnEnable()
     {
+        // Subscribed here, as OnDisable removes it, so kills are reported after a re-enable too.
+        if (killer)
+        {
+            killer.OnEnemyKilled += HandleEnemyKilled;
+        }
+
         subscribed = false;
         TrySubscribeAndRefresh();
     }

@@ -44,6 +44,7 @@ public class MaskSkillController : MonoBehaviour
 
     private bool isPhasing;
     private Coroutine phaseRoutine;
+    private bool subscribed;
 
     /// <summary>
     /// Shared by every instance and holds at most 8 hits, but only the returned count is read.
@@ -58,9 +59,9 @@ public class MaskSkillController : MonoBehaviour
 
     private void OnEnable()
     {
-        // Subscribes only if the inventory exists when this is enabled, so mask changes are missed
-        // otherwise.
-        if (MaskInventory.Instance != null)
+        // The inventory may not exist yet, so Update retries this until it does.
+        subscribed = MaskInventory.Instance != null;
+        if (subscribed)
             MaskInventory.Instance.OnMaskChanged += OnMaskChanged;
     }
 
@@ -76,6 +77,9 @@ public class MaskSkillController : MonoBehaviour
 
     private void Update()
     {
+        if (!subscribed)
+            OnEnable();
+
         if (Input.GetKeyDown(skillKey))
             TryUseSkill();
     }

@@ -389,7 +389,7 @@ public class ParallaxBiomeManager2D : MonoBehaviour
         float rightLimit = camX + _camHalfWidth + layer.tileWidth;
 
         // The loop stops at a destroyed first tile.
-        while (layer.tiles.Count > 0 && layer.tiles[0] && layer.tiles[0].position.x + layer.tileWidth < leftLimit)
+        while (layer.tiles.Count > 0 && layer.tiles[0] && layer.tiles[0].position.x < leftLimit)
         {
             var t = layer.tiles[0];
             layer.tiles.RemoveAt(0);
@@ -411,7 +411,10 @@ public class ParallaxBiomeManager2D : MonoBehaviour
             layer.accumX += layer.step;
         }
 
-        while (layer.tiles.Count > 0 && layer.tiles[layer.tiles.Count - 1] && layer.tiles[layer.tiles.Count - 1].position.x > rightLimit)
+        // A tile only goes back to the left end where the left test would not send it straight
+        // back, so a strip wider than both limits allow does not churn every frame.
+        while (layer.tiles.Count > 0 && layer.tiles[layer.tiles.Count - 1] && layer.tiles[layer.tiles.Count - 1].position.x > rightLimit
+               && !(layer.tiles[0] && layer.tiles[0].position.x - layer.step < leftLimit))
         {
             var t = layer.tiles[layer.tiles.Count - 1];
             layer.tiles.RemoveAt(layer.tiles.Count - 1);

@@ -69,9 +69,9 @@ public class WorldTests : SceneTest
         Assert.Equal(x, camera.transform.position.x);
     }
 
-    /// <summary>Tiles five wide with no overlap, narrower than half the view so that no tile is
-    /// recycled in place; biome runs of exactly two columns each.</summary>
-    private static (ParallaxBiomeManager2D, ParallaxBiomeManager2D.Layer) Backgrounds(float paletteADuration = 60f)
+    /// <summary>Tiles five wide unless told, with no overlap; biome runs of exactly two columns
+    /// each.</summary>
+    private static (ParallaxBiomeManager2D, ParallaxBiomeManager2D.Layer) Backgrounds(float paletteADuration = 60f, float tileWidth = 5f)
     {
         var layer = new ParallaxBiomeManager2D.Layer { overlap = 0f };
         foreach (string slot in new[] { "forest", "caveEnter", "cave", "caveExit" })
@@ -79,7 +79,7 @@ public class WorldTests : SceneTest
             foreach (string palette in new[] { "A", "B" })
             {
                 var prefab = new GameObject(slot + palette);
-                prefab.AddComponent<SpriteRenderer>().size = new Vector2(5f, 1f);
+                prefab.AddComponent<SpriteRenderer>().size = new Vector2(tileWidth, 1f);
                 layer.Set(slot + "Prefab" + palette, prefab);
             }
         }
@@ -112,12 +112,19 @@ public class WorldTests : SceneTest
         var leftBehind = layer.tiles[0];
         camera.transform.position = new Vector3(21f, 0f);
         Frames(1);
-        Assert.Equal(new[] { 6.3f, 11.3f, 16.3f, 21.3f, 26.3f }, TileXs(layer));
+        Assert.Equal(new[] { 11.3f, 16.3f, 21.3f, 26.3f, 31.3f }, TileXs(layer));
         Assert.False(leftBehind);
         var kept = layer.tiles.ToArray();
         Frames(1);
         Assert.Equal(kept, layer.tiles);
-        Assert.Equal(new[] { 6.3f, 11.3f, 16.3f, 21.3f, 26.3f }, TileXs(layer));
+        Assert.Equal(new[] { 11.3f, 16.3f, 21.3f, 26.3f, 31.3f }, TileXs(layer));
+
+        // Tiles each one view wide are not sent from end to end every frame either.
+        var (_, wide) = Backgrounds(tileWidth: 2f * 5f * 16f / 9f);
+        Frames(1);
+        kept = wide.tiles.ToArray();
+        Frames(2);
+        Assert.Equal(kept, wide.tiles);
     }
 
     [Fact]
