@@ -140,7 +140,7 @@ public class MaskSkillController : MonoBehaviour
         {
             // Collision is already back on at this point. If no free spot is found within
             // maxSearchRadius, the player stays where it is.
-            Vector2 safe = FindNearestFreePosition((Vector2)transform.position);
+            Vector2 safe = FindNearestFreePosition(transform.position);
             transform.position = safe;
         }
 
@@ -174,7 +174,7 @@ public class MaskSkillController : MonoBehaviour
 
             if (IsInsideWall())
             {
-                Vector2 safe = FindNearestFreePosition((Vector2)transform.position);
+                Vector2 safe = FindNearestFreePosition(transform.position);
                 transform.position = safe;
             }
 
