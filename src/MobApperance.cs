@@ -21,7 +21,7 @@ public class MobApperance : MonoBehaviour
     }
 
     /// <summary>
-    /// Canonical APPLY: choose controller by (mobBiome from worldX, palette) and set runtimeAnimatorController.
+    /// Chooses the controller by the mob biome at worldX and the palette, and sets runtimeAnimatorController.
     /// </summary>
     public void Apply(MobVariantLibrary lib, float worldX, ParallaxBiomeManager2D.PaletteType palette)
     {
@@ -29,7 +29,7 @@ public class MobApperance : MonoBehaviour
 
         var mobBiome = lib.GetMobBiomeForX(worldX);
 
-        // optional: micro-optimization, but keep it safe
+        // Nothing to do when the biome and palette are the ones already applied.
         if (_hasApplied && mobBiome == _appliedBiome && palette == _appliedPalette)
             return;
 
@@ -45,7 +45,7 @@ public class MobApperance : MonoBehaviour
     }
 
     /// <summary>
-    /// Day/Night SYNC ONLY: re-apply using the biome that was already applied at spawn.
+    /// Day/night sync: re-applies using the biome that was already applied at spawn.
     /// </summary>
     public void ApplyPaletteOnly(MobVariantLibrary lib, ParallaxBiomeManager2D.PaletteType palette)
     {
